@@ -25,8 +25,7 @@ namespace NortaLio
             try
             {
                 if (!File.Exists(MarkerFile)) return false;
-                var v = File.ReadAllText(MarkerFile).Trim();
-                return v == CURRENT_VERSION;
+                return File.ReadAllText(MarkerFile).Trim() == CURRENT_VERSION;
             }
             catch { return false; }
         }
